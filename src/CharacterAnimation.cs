@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Events;
+using static Events;
 
 
 public class CharacterAnimation : MonoBehaviour

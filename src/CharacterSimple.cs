@@ -301,7 +301,6 @@ public class CharacterSimple : MonoBehaviour , ImpactReceiver
         {
             props = new CharacterProps();
         }
-        health = props.maxHealth;
         damageFreeze = TimeManager.CreateLimiter(0f);
         if (upgrades == null)
         {
@@ -315,6 +314,7 @@ public class CharacterSimple : MonoBehaviour , ImpactReceiver
 
         // Apply upgrades
         ApplyUpgrades();
+        health = props.maxHealth;
     }
 
     void FixedUpdate()
@@ -1173,6 +1173,7 @@ public class CharacterSimple : MonoBehaviour , ImpactReceiver
     {
         // Reset
         inWater = false;
+        inWater = waterZones.Count > 0;
     }
 
     // Update (via input)
@@ -1324,6 +1325,7 @@ public class CharacterSimple : MonoBehaviour , ImpactReceiver
 
         // Damage freeze
         damageFreezeTimer = Mathf.Max(0f, damageFreezeTimer - Time.unscaledDeltaTime);
+        damageFreeze.enabled = damageFreezeTimer > 0f;
     }
 
     // Other functions

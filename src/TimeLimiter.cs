@@ -24,6 +24,7 @@ public class TimeManager : MonoBehaviour
 			if (timeLims [i].enabled && timeLims [i].timeScale < grabLimit)
 				grabLimit = timeLims [i].timeScale;
 		}
+		Time.timeScale = grabLimit;
 	}
 }
 
