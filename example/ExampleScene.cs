@@ -180,8 +180,9 @@ public static class ExampleScene
         Transform hairParent = anim.head;
         for (int i = 0; i < hair.segments.Length; i++)
         {
-            hairParent = Make("Hair " + i, hairParent.position + new Vector3(0, -0.1f, -0.15f), hairParent).transform;
-            hair.segments[i] = new LooseSegment { transform = hairParent, rotationDirRate = 5, angularVelSmoothing = 10, rotationRate = 0.02f };
+            // Each segment hangs along its parent's forward axis, which the segments turn downward
+            hairParent = Make("Hair " + i, hairParent.position + new Vector3(0, 0, 0.15f), hairParent).transform;
+            hair.segments[i] = new LooseSegment { transform = hairParent, rotationDirRate = 5, angularVelSmoothing = 10, rotationRate = 1 };
         }
         hairTip = hairParent;
 
@@ -282,6 +283,19 @@ public static class ExampleScene
         de.dieEvent.AddListener(ea.PlayBreakSound);
         Engine.MakeAsset(dive);
 
+        // The area wakes before the manager that reads its mesh; its mesh is laid out in world
+        // space around its object at the origin.
+        spawnArea = Make("Spawn Area", Vector3.zero).transform;
+        List<Vector3> vertices = new List<Vector3>();
+        for (int x = -2; x <= 2; x++)
+        {
+            for (int z = -2; z <= 2; z++) vertices.Add(new Vector3(x * 1.5f, 0.5f, 22 + z * 1.5f));
+        }
+        spawnArea.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "spawn area", vertices = vertices.ToArray() };
+        SpawnMesh sm = spawnArea.gameObject.AddComponent<SpawnMesh>();
+        sm.pointRadius = 1; sm.pointCount = 4; sm.maxActiveEnemies = 3; sm.playerDetectRadius = 7;
+        sm.enemies = new[] { Enemy.EnemyType.Dive };
+
         GameObject managerObject = Make("Enemy Manager", Vector3.zero);
         GameObject[] prefabs = { EnemyPrefab<BallEnemy>("Ball Enemy"), dive, EnemyPrefab<BladeEnemy>("Blade Enemy") };
         int[] sizes = { 0, 4, 0 };
@@ -294,16 +308,6 @@ public static class ExampleScene
         enemyManager = managerObject.AddComponent<EnemyManager>();
         enemyManager.enemyPrefabs = prefabs;
 
-        spawnArea = Make("Spawn Area", new Vector3(0, 0, 22)).transform;
-        List<Vector3> vertices = new List<Vector3>();
-        for (int x = -2; x <= 2; x++)
-        {
-            for (int z = -2; z <= 2; z++) vertices.Add(new Vector3(x * 1.5f, 0.5f, z * 1.5f));
-        }
-        spawnArea.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "spawn area", vertices = vertices.ToArray() };
-        SpawnMesh sm = spawnArea.gameObject.AddComponent<SpawnMesh>();
-        sm.pointRadius = 1; sm.pointCount = 4; sm.maxActiveEnemies = 3; sm.playerDetectRadius = 7;
-        sm.enemies = new[] { Enemy.EnemyType.Dive };
     }
 
     static void BuildMovers()
@@ -342,7 +346,8 @@ public static class ExampleScene
         for (int i = 0; i < 4; i++)
         {
             Vector3 hip = new Vector3(i % 2 == 0 ? -1 : 1, 0, i < 2 ? -1 : 1);
-            GameObject foot = Make("Titan Foot " + i, titanBody.position + hip + Vector3.down * 3);
+            // Feet stay out of the legs' ground casts
+            GameObject foot = Make("Titan Foot " + i, titanBody.position + hip + Vector3.down * 3, null, "Untagged", 2);
             Sphere(foot, 0.3f);
             titan.legs[i] = new TitanLeg { tr = foot.transform, origin = hip, castDir = new Vector3(0, -5, 0), rootPoint = hip, stepForwardDir = new Vector3(0, 0, 0.5f), stepUpDir = new Vector3(0, 0.25f, 0), stepOffset = i * Mathf.PI / 2 };
         }
