@@ -9,11 +9,11 @@ static class Game
 {
     public static CharacterSimple Player => ExampleScene.player;
 
-    public static void Load()
+    public static void Load(int seed = 7)
     {
         Input.ReleaseAll();
         InputSimple.camForwardGrapple = false;
-        UnityEngine.Random.InitState(7);
+        UnityEngine.Random.InitState(seed);
         ExampleScene.Load();
         Play("20");
     }
