@@ -173,7 +173,7 @@ namespace UnityEngine
 			coroutines.Clear();
 			Physics.ResetState();
 			activeScene = name;
-			Time.levelLoadTime = Time.frameTime;
+			Time.levelLoadTime = Time.fixedTime = Time.frameTime;
 			building = true;
 			try
 			{

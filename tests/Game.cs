@@ -13,6 +13,7 @@ static class Game
     {
         Input.ReleaseAll();
         InputSimple.camForwardGrapple = false;
+        Time.timeScale = 1f;
         UnityEngine.Random.InitState(seed);
         ExampleScene.Load();
         Play("20");
