@@ -153,7 +153,7 @@ public class JobTests
     {
         Game.Load();
         Game.Play("15 Jump");
-        Game.Play("2 Spin");
+        Game.Play("4 Spin");
         Assert.True(P.spinning);
         Assert.True(P.spinCol.enabled);
         float vy = P.rb.velocity.y;

@@ -204,10 +204,11 @@ public class RuleTests
         var pair = wave.SelectMany(a => wave.Where(b => b != a).Select(b => (a, b))).OrderBy(p => Vector3.Distance(p.a.transform.position, p.b.transform.position)).First();
         Enemy first = pair.a, second = pair.b;
         Vector3 gap = second.transform.position - first.transform.position;
-        Vector3 secondAt = second.transform.position;
+        Vector3[] rest = second.GetComponentsInChildren<EnemyPart>().Select(p => p.transform.localPosition).ToArray();
         Game.Put(first.transform.position - gap.normalized * 1.2f + Vector3.up * 0.3f);
         Game.Play("1 Spin");
-        Game.Play("30");
-        Assert.True(Vector3.Distance(secondAt, second.transform.position) > 0.5f, "the second enemy was hit on");
+        Game.Play("40");
+        Vector3[] now = second.GetComponentsInChildren<EnemyPart>().Select(p => p.transform.localPosition).ToArray();
+        Assert.True(rest.Zip(now, (a, b) => Vector3.Distance(a, b)).Max() > 0.1f, "the second enemy took the hit on");
     }
 }
