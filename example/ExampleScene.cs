@@ -57,9 +57,13 @@ public static class ExampleScene
         return s;
     }
 
-    static ParticleSystem Particles(string name, Transform parent)
+    static ParticleSystem Particles(string name, Transform parent, bool burst = false)
     {
-        return Make(name, parent.position, parent, "Untagged", parent.gameObject.layer).AddComponent<ParticleSystem>();
+        ParticleSystem ps = Make(name, parent.position, parent, "Untagged", parent.gameObject.layer).AddComponent<ParticleSystem>();
+        ParticleSystem.MainModule main = ps.main;
+        main.loop = !burst;
+        main.duration = 0.3f;
+        return ps;
     }
 
     static Material Mat(string name)
@@ -166,7 +170,7 @@ public static class ExampleScene
         fx.diveMat = Mat("dive");
         fx.diveParticles = Particles("Dive Particles", p.transform);
         fx.headParticles.particles = Particles("Head Particles", p.transform);
-        fx.bladeHitParticles = Particles("Blade Hit Particles", p.transform);
+        fx.bladeHitParticles = Particles("Blade Hit Particles", p.transform, true);
         fx.angelMat = Mat("ghost");
         fx.angelColor = Color.white;
         GameObject ghost = Make("Ghost", Vector3.zero);
@@ -275,8 +279,8 @@ public static class ExampleScene
         ea.spawnSnd.snd = Source("Spawn Loop", dive.transform, Clip("spawn loop", 2f));
         EnemyEffects ef = dive.AddComponent<EnemyEffects>();
         ef.spawnParticles.particles = Particles("Spawn Particles", dive.transform);
-        ef.hitParticles = Particles("Hit Particles", dive.transform);
-        ef.landParticles = Particles("Land Particles", dive.transform);
+        ef.hitParticles = Particles("Hit Particles", dive.transform, true);
+        ef.landParticles = Particles("Land Particles", dive.transform, true);
         de.spawnEvent.AddListener(ef.PlaceSpawnParticle);
         de.landEvent.AddListener(ef.PlayLandParticle);
         de.sendEnemyImpactEvent.AddListener(ef.PlayHitParticle);

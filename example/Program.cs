@@ -14,6 +14,7 @@ using UnityEngine;
 public static class Program
 {
     static readonly Dictionary<string, string> shownParameters = new Dictionary<string, string>();
+    static readonly Dictionary<ParticleSystem, int> shownPlays = new Dictionary<ParticleSystem, int>();
 
     public static void Main(string[] args)
     {
@@ -105,7 +106,10 @@ public static class Program
         }
         s.AppendLine("sounds: " + (sounds.Count == 0 ? "none" : string.Join(", ", sounds)));
         s.AppendLine("loops playing: " + string.Join(", ", sources.Where(a => a.isPlaying).Select(a => $"{a.name} vol {F(a.volume)}")));
-        s.AppendLine("particles emitting: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Where(ps => ps.isEmitting).Select(ps => $"{ps.name} at {ps.transform.position}")));
+        ParticleSystem[] systems = UnityEngine.Object.FindObjectsOfType<ParticleSystem>();
+        s.AppendLine("particles emitting: " + string.Join(", ", systems.Where(ps => ps.isEmitting).Select(ps => $"{ps.name} at {ps.transform.position}")));
+        s.AppendLine("particles played: " + string.Join(", ", systems.Where(ps => ps.plays > shownPlays.GetValueOrDefault(ps)).Select(ps => $"{ps.name} x{ps.plays - shownPlays.GetValueOrDefault(ps)} at {ps.transform.position}")));
+        foreach (ParticleSystem ps in systems) shownPlays[ps] = ps.plays;
         s.AppendLine("materials: " + string.Join("  ", ExampleScene.materials.Where(m => m.values.Count > 0).Select(m => m.name + " " + string.Join(" ", m.values.Select(v => v.Key + "=" + (v.Value is float f ? F(f) : v.Value.ToString()))))));
 
         List<string> changed = new List<string>();

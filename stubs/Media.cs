@@ -51,10 +51,13 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		MinMaxCurve startSize = new MinMaxCurve(1f);
-		public bool isEmitting { get; private set; }
+		bool loop = true, playing;
+		float duration = 5f, playedAt;
+		/// <summary> A system that does not loop stops emitting once its duration has passed. </summary>
+		public bool isEmitting => playing && (loop || Time.time - playedAt < duration);
 		public int plays { get; private set; }
-		public void Play(bool withChildren = true) { isEmitting = true; plays++; }
-		public void Stop() { isEmitting = false; }
+		public void Play(bool withChildren = true) { playing = true; playedAt = Time.time; plays++; }
+		public void Stop() { playing = false; }
 		public MainModule main => new MainModule(this);
 
 		public struct MainModule
@@ -62,6 +65,8 @@ namespace UnityEngine
 			readonly ParticleSystem system;
 			internal MainModule(ParticleSystem ps) { system = ps; }
 			public MinMaxCurve startSize { get { return system.startSize; } set { system.startSize = value; } }
+			public bool loop { get { return system.loop; } set { system.loop = value; } }
+			public float duration { get { return system.duration; } set { system.duration = value; } }
 		}
 
 		public struct MinMaxCurve
