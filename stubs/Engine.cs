@@ -81,9 +81,18 @@ namespace UnityEngine
 			Call(b, "Awake");
 		}
 
-		static IEnumerable<MonoBehaviour> Live()
+		static MonoBehaviour[] Live() => Find<MonoBehaviour>().ToArray();
+
+		/// <summary> Awake for every script of the given objects that is active in the hierarchy. </summary>
+		static void AwakeActive(IEnumerable<Transform> transforms)
 		{
-			return SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
+			foreach (Transform t in transforms.ToArray())
+			{
+				foreach (MonoBehaviour b in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
+				{
+					if (t.gameObject.activeInHierarchy) Awake(b);
+				}
+			}
 		}
 
 		static void SendAll(string name)
@@ -101,14 +110,12 @@ namespace UnityEngine
 
 		internal static void ActiveChanged(GameObject g, bool nowActive)
 		{
-			foreach (Transform t in g.transform.Hierarchy())
+			if (nowActive)
 			{
-				foreach (MonoBehaviour b in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
-				{
-					if (!nowActive) b.StopAllCoroutines();
-					else if (!building && !g.isAsset && t.gameObject.activeInHierarchy) Awake(b);
-				}
+				if (!building && !g.isAsset) AwakeActive(g.transform.Hierarchy());
+				return;
 			}
+			foreach (MonoBehaviour b in g.transform.Hierarchy().SelectMany(t => t.gameObject.components.OfType<MonoBehaviour>()).ToArray()) b.StopAllCoroutines();
 		}
 
 		// The frame
@@ -183,13 +190,7 @@ namespace UnityEngine
 			{
 				building = false;
 			}
-			foreach (GameObject g in SceneObjects())
-			{
-				foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToArray())
-				{
-					if (g.activeInHierarchy) Awake(b);
-				}
-			}
+			AwakeActive(SceneObjects().Select(g => g.transform));
 		}
 
 		internal static void Destroy(Object obj)
@@ -284,13 +285,7 @@ namespace UnityEngine
 			}
 			if (position.HasValue) root.transform.position = position.Value;
 			if (rotation.HasValue) root.transform.rotation = rotation.Value;
-			if (!building && root.activeInHierarchy)
-			{
-				foreach (Transform t in root.transform.Hierarchy().Where(t => t.gameObject.activeInHierarchy).ToArray())
-				{
-					foreach (MonoBehaviour b in t.gameObject.components.OfType<MonoBehaviour>().ToArray()) Awake(b);
-				}
-			}
+			if (!building) AwakeActive(root.transform.Hierarchy());
 			return root;
 		}
 

@@ -67,14 +67,7 @@ namespace UnityEngine
 			t = Mathf.Clamp01(t);
 			float ma = a.magnitude, mb = b.magnitude;
 			if (ma < 1e-5f || mb < 1e-5f) return Lerp(a, b, t);
-			float angle = Angle(a, b);
-			Vector3 axis = Cross(a, b);
-			if (axis.sqrMagnitude < 1e-10f)
-			{
-				if (angle < 90f) return Lerp(a, b, t);
-				axis = Cross(a, Mathf.Abs(a.x) < 0.9f * ma ? right : up);
-			}
-			return Quaternion.AngleAxis(angle * t, axis) * (a / ma) * Mathf.Lerp(ma, mb, t);
+			return Quaternion.Slerp(Quaternion.identity, Quaternion.FromToRotation(a, b), t) * (a / ma) * Mathf.Lerp(ma, mb, t);
 		}
 		public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
 	}
