@@ -129,6 +129,8 @@ public static class ExampleScene
         // Model holder, its first child carrying the Animator
         modelHolder = Make("Model Holder", p.transform.position).transform;
         Transform model = Make("Model", p.transform.position, modelHolder).transform;
+        // At rest the model's back is its -up, the pose CharacterAnimation returns it to after a spin
+        model.localRotation = Quaternion.LookRotation(Vector3.up, Vector3.forward);
         model.gameObject.AddComponent<Animator>();
         CharacterAnimation anim = p.AddComponent<CharacterAnimation>();
         anim.characterHolder = modelHolder;
@@ -341,7 +343,7 @@ public static class ExampleScene
         water.gameObject.AddComponent<WaterZone>();
 
         // Titan: a body on four legs
-        titanBody = Make("Titan", new Vector3(12, 3.5f, -14)).transform;
+        titanBody = Make("Titan", new Vector3(8, 3.5f, -14)).transform;
         Rigidbody trb = titanBody.gameObject.AddComponent<Rigidbody>();
         trb.mass = 5; trb.angularDrag = 5;
         Titan titan = titanBody.gameObject.AddComponent<Titan>();

@@ -83,14 +83,16 @@ namespace UnityEngine
 
 		static MonoBehaviour[] Live() => Find<MonoBehaviour>().ToArray();
 
-		/// <summary> Awake for every script of the given objects that is active in the hierarchy. </summary>
+		/// <summary> Awake for every script, and every Animator, of the given objects that is active in the hierarchy. </summary>
 		static void AwakeActive(IEnumerable<Transform> transforms)
 		{
 			foreach (Transform t in transforms.ToArray())
 			{
-				foreach (MonoBehaviour b in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
+				foreach (Component c in t.gameObject.components.ToArray())
 				{
-					if (t.gameObject.activeInHierarchy) Awake(b);
+					if (!t.gameObject.activeInHierarchy) continue;
+					if (c is MonoBehaviour b) Awake(b);
+					else if (c is Animator a) a.Wake();
 				}
 			}
 		}
@@ -120,7 +122,7 @@ namespace UnityEngine
 
 		// The frame
 
-		/// <summary> Plays one frame of dt seconds: Start, fixed steps with physics, Update, LateUpdate. </summary>
+		/// <summary> Plays one frame of dt seconds: Start, fixed steps with physics, Update, the animation pass, LateUpdate. </summary>
 		public static void Step(float dt = 1f / 60f)
 		{
 			inFrame = true;
@@ -155,6 +157,10 @@ namespace UnityEngine
 				if (!c.done && c.routine.Current == null && c.owner.gameObject.activeInHierarchy) c.Advance();
 			}
 			coroutines.RemoveAll(c => c.done);
+			foreach (Animator a in Find<Animator>().ToArray())
+			{
+				if (a.enabled) a.WritePose();
+			}
 			SendAll("LateUpdate");
 			inFrame = false;
 			if (pendingScene != null)

@@ -46,6 +46,18 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public void SetTrigger(string name) { triggers.Add(name); }
 		public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = weight; }
+
+		Dictionary<Transform, Quaternion> pose;
+		/// <summary> Keeps the local rotation of each transform below this one as the pose it plays. </summary>
+		internal void Wake() { pose = pose ?? transform.Hierarchy().Skip(1).ToDictionary(t => t, t => t.localRotation); }
+		/// <summary> The animation pass: writes the pose back to the transforms still below this one. </summary>
+		internal void WritePose()
+		{
+			foreach (Transform t in transform.Hierarchy().Skip(1))
+			{
+				if (pose != null && pose.TryGetValue(t, out Quaternion rotation)) t.localRotation = rotation;
+			}
+		}
 	}
 
 	public class ParticleSystem : Component

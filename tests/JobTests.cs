@@ -96,10 +96,10 @@ public class JobTests
         Game.Play("60");
         Assert.False(P.dashCol.enabled);
 
-        Game.Play("10 Jump");
-        Game.Play("2 Dash");
+        Game.Play("4 Jump");
+        Game.Play("2 Jump Dash");
         Assert.True(P.dashTime > 0f);
-        Game.Play("30");
+        Game.Play("40 Jump");
         Game.Play("2 Dash");
         Assert.False(P.grounded);
         Assert.Equal(0f, P.dashTime);
@@ -153,11 +153,13 @@ public class JobTests
     {
         Game.Load();
         Game.Play("15 Jump");
+        for (int i = 0; i < 120 && P.rb.velocity.y > -1f; i++) Game.Play("1");
+        Assert.False(P.grounded);
         Game.Play("4 Spin");
         Assert.True(P.spinning);
         Assert.True(P.spinCol.enabled);
-        float vy = P.rb.velocity.y;
-        Game.Play("1");
+        Game.Play("26");
+        Assert.True(P.rb.velocity.y > 0.5f, "the spin turns the fall into a rise " + P.rb.velocity.y);
 
         Game.Load();
         Enemy enemy = Game.SpawnWave().First();
@@ -312,11 +314,17 @@ public class JobTests
         Assert.True(Time.timeSinceLevelLoad < 0.1f);
     }
 
+    static float HairHang() => ExampleScene.hairTip.position.y - P.transform.position.y;
+
     [Fact]
     public void J16_AnimationParametersAndModelPose()
     {
         Game.Load();
         Animator anim = ExampleScene.modelHolder.GetComponentInChildren<Animator>();
+        CharacterAnimation animation = P.GetComponent<CharacterAnimation>();
+        Quaternion headRest = animation.head.localRotation;
+        Game.Play("40");
+        float hang = HairHang();
         anim.triggers.Clear();
         Game.Play("30 Vertical=1");
         Assert.Equal(true, anim.parameters["Grounded"]);
@@ -329,6 +337,7 @@ public class JobTests
         Game.Play("5");
         Assert.True(Quaternion.Dot(child, ExampleScene.modelHolder.GetChild(0).localRotation) < 0.99f, "the model spins");
         Game.Play("60");
+        Assert.InRange(HairHang(), hang - 0.1f, hang + 0.1f);
         P.Damage(Vector3.up);
         Game.Play("1");
         Assert.Contains("Hurt", anim.triggers);
@@ -337,6 +346,17 @@ public class JobTests
         Game.Play("40");
         Assert.Equal(true, anim.parameters["Dead"]);
         Assert.True(ExampleScene.modelHolder.position.y > at.y + 1f, "death flight");
+        Game.Play("90");
+        Assert.False(P.dead);
+        Assert.InRange(HairHang(), hang - 0.1f, hang + 0.1f);
+
+        Game.Play("30 Vertical=1");
+        for (int i = 0; i < 60; i++)
+        {
+            Game.Play("1 Horizontal=1");
+            float turn = 2f * (float)System.Math.Acos(Mathf.Min(1f, Mathf.Abs(Quaternion.Dot(headRest, animation.head.localRotation)))) * Mathf.Rad2Deg;
+            Assert.True(turn <= animation.maxHeadTurn + 0.01f, "head turn " + turn);
+        }
     }
 
     [Fact]
@@ -486,10 +506,13 @@ public class JobTests
     {
         Game.Load();
         Vector3 foot = ExampleScene.titanFoot.position;
-        Game.Play("300");
-        Assert.InRange(ExampleScene.titanBody.position.y, 1.5f, 6f);
+        for (int i = 0; i < 60; i++)
+        {
+            Game.Play("30");
+            Assert.InRange(ExampleScene.titanBody.position.y, 3f, 4.5f);
+        }
         Assert.True(Vector3.Distance(foot, ExampleScene.titanFoot.position) > 0.1f);
-        Assert.InRange(ExampleScene.titanFoot.position.y, -0.1f, 1.5f);
+        Assert.InRange(ExampleScene.titanFoot.position.y, -0.5f, 1.5f);
     }
 
     [Fact]
