@@ -53,9 +53,10 @@ namespace UnityEngine
 		/// <summary> The animation pass: writes the pose back to the transforms still below this one. </summary>
 		internal void WritePose()
 		{
+			if (pose == null) return;
 			foreach (Transform t in transform.Hierarchy().Skip(1))
 			{
-				if (pose != null && pose.TryGetValue(t, out Quaternion rotation)) t.localRotation = rotation;
+				if (pose.TryGetValue(t, out Quaternion rotation)) t.localRotation = rotation;
 			}
 		}
 	}
