@@ -246,12 +246,12 @@ public class CameraSimple : MonoBehaviour
         // camera being pushed into it.
         if (Physics.Raycast(posPoint + (lookDir*0.1f),adjustCastDir,out heightHit,adjustCastDist,(int)colMask,QueryTriggerInteraction.Ignore))
         {
-            adjustCastDist = heightHit.distance;
+            // Subtracting colRadius keeps the camera sphere below whatever the upward cast hit.
+            adjustCastDist = heightHit.distance-colRadius;
         }
 
 
-        // Subtracting colRadius keeps the camera sphere below whatever the upward cast hit.
-        Vector3 finalPoint = posPoint + (adjustCastDir*(adjustCastDist-colRadius));
+        Vector3 finalPoint = posPoint + (adjustCastDir*adjustCastDist);
 
         if (!targetDead)
             tr.position = finalPoint;
@@ -291,10 +291,11 @@ public class CameraSimple : MonoBehaviour
 
 
         // Picks the start angle that goes the short way round: flatLook 6.0 and target 0.2 give
-        // start 6.0 − 2π ≈ −0.28, a turn of about 0.48 instead of 5.8.
+        // start 6.0 − 2π ≈ −0.28, a turn of about 0.48 instead of 5.8; flatLook −3.0 and target
+        // 3.0 give start −3.0 + 2π.
         if (Mathf.Abs(flatLook - resetAngle) > Mathf.PI)
         {
-            flatLookResetStart = flatLook - (Mathf.PI*2f);
+            flatLookResetStart = flatLook - Mathf.Sign(flatLook - resetAngle)*(Mathf.PI*2f);
         }
         else
         {

@@ -408,7 +408,7 @@ public class CharacterAnimation : MonoBehaviour
             // Chosen interval starts at -1, so the first idle starts as soon as the idle condition
             // holds for one step. After that, stopping picks a random interval between the minimum
             // and maximum idle time.
-            if(!idling && idleTime > chosenIdleInterval)
+            if(!idling && idleCondition() && idleTime > chosenIdleInterval)
                 StartIdle(Random.Range(0, idleClipCount));
             idleBlend = idling ? Mathf.Min(idleBlend + Time.fixedDeltaTime * 10, 1) : Mathf.Max(idleBlend - Time.fixedDeltaTime * 10, 0);
             animControl.SetLayerWeight(3, Mathf.Max(dieBlend, idleBlend));
@@ -520,7 +520,7 @@ public class CharacterAnimation : MonoBehaviour
     }
 
     void StartWaterBob(float amount){
-        waterBobAmount = maxWaterBobAmount;
+        waterBobAmount = maxWaterBobAmount * amount;
         waterBobProgress = waterBobStart;
 
     }

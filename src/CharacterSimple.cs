@@ -918,8 +918,9 @@ public class CharacterSimple : MonoBehaviour , ImpactReceiver
         }
 
         // Position grapple
-        grapple.position = finalGrapplePoint;
-        Debug.DrawLine(rb.position, grapple.position, Color.black);
+        if (grapple != null)
+            grapple.position = finalGrapplePoint;
+        Debug.DrawLine(rb.position, finalGrapplePoint, Color.black);
     }
 
     void DoJumpLogic()

@@ -455,6 +455,8 @@ public class Enemy : PoolObject
             dead = false;
             impactTime = 0f;
             deadTime = 0f;
+            knockbackForce = 0f;
+            airTime = 0f;
             SpawnStart();
         }
         base.Activate(pos);

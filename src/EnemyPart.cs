@@ -153,8 +153,8 @@ public class EnemyPart : MonoBehaviour
         if (!broken)
         {
             tr.localPosition = Vector3.Lerp(basePos, basePos + damageDisplaceDir, damage);
-            // Lerps toward damageRot as an absolute local rotation, not one relative to baseRot.
-            tr.localRotation = Quaternion.Lerp(baseRot, damageRot, damage);
+            // Lerps toward damageRot applied on top of baseRot, so the dent tilts from the rest pose.
+            tr.localRotation = Quaternion.Lerp(baseRot, baseRot * damageRot, damage);
         }
     }
 

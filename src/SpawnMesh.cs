@@ -94,6 +94,7 @@ public class SpawnMesh: MonoBehaviour
                 }
 
                 System.Collections.Generic.List<Vector3> goodPoints = new System.Collections.Generic.List<Vector3>();
+                center = Vector3.zero;
 
                 for (int i = 0; i < spawnPoints.Length; i++)
                 {
@@ -101,8 +102,6 @@ public class SpawnMesh: MonoBehaviour
                     {
                         // Stored in world space; center accumulates these positions for averaging.
                         goodPoints.Add(transform.TransformPoint(spawnPoints[i]));
-                        // center still holds the position set in Awake, so that position is part
-                        // of the sum while the divisor counts only the points.
                         center += goodPoints[goodPoints.Count - 1];
                     }
                 }

@@ -12,6 +12,7 @@ public class WaterZone : MonoBehaviour
         if (zone == null)
         {
             zone = gameObject.AddComponent<SphereCollider>();
+            zone.isTrigger = true;
         }
     }
 	void OnTriggerEnter (Collider col)

@@ -23,9 +23,10 @@ public class JobTests
         Assert.True(Vector3.Dot(P.rb.velocity.normalized, heading) > 0.95f);
     }
 
-    static float JumpPeak(int heldFrames)
+    static float JumpPeak(int heldFrames, bool withGrapple = true)
     {
         Game.Load();
+        if (!withGrapple) P.grapple = null;
         float peak = P.rb.position.y;
         Game.Play(heldFrames + " Jump");
         for (int i = 0; i < 90; i++)
@@ -146,6 +147,8 @@ public class JobTests
         Assert.True(P.grappled);
         Game.Play("2 Jump");
         Assert.False(P.grappled);
+
+        Assert.Equal(JumpPeak(30), JumpPeak(30, withGrapple: false), 2);
     }
 
     [Fact]
@@ -266,6 +269,13 @@ public class JobTests
         Game.Play("30 Horizontal=1");
         Game.Play("5");
         Assert.False(P.inWater);
+
+        GameObject pond = new GameObject("Pond") { layer = LayerInfo.waterLayer };
+        pond.transform.position = new Vector3(4, 0.7f, 6);
+        pond.AddComponent<WaterZone>();
+        Game.Put(pond.transform.position);
+        Game.Play("5");
+        Assert.True(P.inWater, "a zone without a collider gets a trigger sphere");
     }
 
     [Fact]
@@ -312,6 +322,15 @@ public class JobTests
         Assert.NotSame(old, P);
         Assert.True(old == null);
         Assert.True(Time.timeSinceLevelLoad < 0.1f);
+
+        P.transform.rotation = Quaternion.Euler(0, 170, 0);
+        Transform second = Object.Instantiate(ExampleScene.cameraTr.gameObject, cam.position, Quaternion.Euler(0, -170, 0)).transform;
+        Game.Play("2");
+        for (int i = 0; i < 40; i++)
+        {
+            Game.Play("1");
+            Assert.True(second.position.z > P.rb.position.z, "the reset from -170 to 170 goes the short way: " + second.position);
+        }
     }
 
     static float HairHang() => ExampleScene.hairTip.position.y - P.transform.position.y;
@@ -441,6 +460,11 @@ public class JobTests
         Game.Play("1 ui.enemies=0");
         Game.Play("240");
         Assert.Empty(Game.Enemies);
+
+        SpawnMesh area = ExampleScene.spawnArea.GetComponent<SpawnMesh>();
+        area.CalculatePoints();
+        Vector3 mean = area.spawnPoints.Aggregate(Vector3.zero, (sum, p) => sum + p) / area.spawnPoints.Length;
+        Assert.True(Vector3.Distance(area.center, mean) < 0.01f, "center of a second wave's points: " + area.center);
     }
 
     [Fact]
@@ -466,6 +490,9 @@ public class JobTests
     {
         Game.Load();
         Enemy enemy = Game.SpawnWave().First();
+        EnemyPart tilted = Object.Instantiate(((DiveEnemy)enemy).parts[0].gameObject, Vector3.zero, Quaternion.Euler(0, 90, 0)).GetComponent<EnemyPart>();
+        tilted.Damage(1f);
+        Assert.True(Vector3.Angle(tilted.transform.forward, Vector3.right) <= tilted.damageRotationAmount + 0.1f, "a dent tilts from the rest pose");
         for (int hit = 0; hit < 3; hit++)
         {
             Game.Put(enemy.transform.position + new Vector3(0, 0.3f, -1.2f));
