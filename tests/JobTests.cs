@@ -324,7 +324,7 @@ public class JobTests
         Assert.True(Time.timeSinceLevelLoad < 0.1f);
 
         P.transform.rotation = Quaternion.Euler(0, 170, 0);
-        Transform second = Object.Instantiate(ExampleScene.cameraTr.gameObject, cam.position, Quaternion.Euler(0, -170, 0)).transform;
+        Transform second = Object.Instantiate(ExampleScene.cameraTr.gameObject, ExampleScene.cameraTr.position, Quaternion.Euler(0, -170, 0)).transform;
         Game.Play("2");
         for (int i = 0; i < 40; i++)
         {
