@@ -244,7 +244,7 @@ public class CameraSimple : MonoBehaviour
 
         // Casts up from just in front of the camera so a ceiling caps the lift rather than the
         // camera being pushed into it.
-        if (Physics.Raycast(posPoint + (lookDir*0.1f),adjustCastDir,out heightHit,adjustCastDist,(int)colMask,QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(posPoint + (lookDir*0.1f),adjustCastDir,out heightHit,adjustCastDist,colMask,QueryTriggerInteraction.Ignore))
         {
             // Subtracting colRadius keeps the camera sphere below whatever the upward cast hit.
             adjustCastDist = heightHit.distance-colRadius;

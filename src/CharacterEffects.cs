@@ -221,7 +221,7 @@ public class CharacterEffects : MonoBehaviour
             // Each pulse ramps alpha from 0 to 1 and snaps back. With damagePulses 3, the sine
             // argument runs 0 to 1.5 pi over the invincible time and wraps every pi/2, giving
             // three ramps.
-            float damageAlpha = Mathf.Sin(Mathf.Repeat(characterControl.normalizedInvincibleTime * Mathf.PI * 0.5f * (float)damagePulses, Mathf.PI/2));
+            float damageAlpha = Mathf.Sin(Mathf.Repeat(characterControl.normalizedInvincibleTime * Mathf.PI * 0.5f * damagePulses, Mathf.PI/2));
 
             damageColor = new Color(damageColor.r, damageColor.g, damageColor.b, damageAlpha);
 
