@@ -3,13 +3,13 @@ using SpaceNavigatorDriver;
 using UnityEngine;
 using Xunit;
 
-/// <summary> One test a job of jobs.md, run through the example's scene and input script. </summary>
+/// <summary> One test a job, run through the example's scene and input script. </summary>
 public class JobTests
 {
     static CharacterSimple P => Game.Player;
 
     [Fact]
-    public void J01_RunMovesAlongTheCameraHeadingAndTurnsTheFacing()
+    public void RunMovesAlongTheCameraHeadingAndTurnsTheFacing()
     {
         Game.Load();
         Game.Play("20 Mouse_X=0.3");
@@ -38,7 +38,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J02_AHeldJumpClimbsHigherThanATapAndLands()
+    public void AHeldJumpClimbsHigherThanATapAndLands()
     {
         float tapped = JumpPeak(2), held = JumpPeak(30);
         Assert.True(held > tapped + 0.5f, $"held {held} tapped {tapped}");
@@ -54,7 +54,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J03_WallRunSlowsTheFallAndAWallJumpPushesAway()
+    public void WallRunSlowsTheFallAndAWallJumpPushesAway()
     {
         Game.Load();
         Game.Put(new Vector3(3.8f, 2.5f, 0));
@@ -69,7 +69,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J04_CrouchSwapsTheColliderAndLowersTheTopSpeed()
+    public void CrouchSwapsTheColliderAndLowersTheTopSpeed()
     {
         Game.Load();
         Game.Play("60 Crouch Vertical=1");
@@ -85,7 +85,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J05_DashGainsSpeedWithTheDashColliderAndOnceInTheAir()
+    public void DashGainsSpeedWithTheDashColliderAndOnceInTheAir()
     {
         Game.Load();
         Game.Play("40 Vertical=1");
@@ -107,7 +107,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J06_DiveFallsFasterAndLandsIntoADash()
+    public void DiveFallsFasterAndLandsIntoADash()
     {
         Game.Load();
         Game.Play("20 Jump");
@@ -126,7 +126,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J07_GrappleCatchesTheWallReelsInAndCancels()
+    public void GrappleCatchesTheWallReelsInAndCancels()
     {
         Game.Load();
         Game.Play("8 Horizontal=1");
@@ -152,7 +152,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J08_SpinFloatsAndItsColliderKnocksAnEnemyBack()
+    public void SpinFloatsAndItsColliderKnocksAnEnemyBack()
     {
         Game.Load();
         Game.Play("15 Jump");
@@ -176,7 +176,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J09_AHitCostsHealthFreezesTimeThenGivesInvincibility()
+    public void AHitCostsHealthFreezesTimeThenGivesInvincibility()
     {
         Game.Load();
         for (int i = 0; i < 40 && P.normalizedHealth == 1f; i++) Game.Play("1 Vertical=-1");
@@ -203,7 +203,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_RespawnAtTheStartWithFullHealth()
+    public void RespawnAtTheStartWithFullHealth()
     {
         Game.Load();
         Vector3 start = P.transform.position;
@@ -218,7 +218,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_UpgradesChangeACopyOfTheProps()
+    public void UpgradesChangeACopyOfTheProps()
     {
         Game.Load();
         Assert.NotSame(ExampleScene.sharedProps, P.props);
@@ -231,7 +231,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_PlatformsAndConveyorsCarryThePlayer()
+    public void PlatformsAndConveyorsCarryThePlayer()
     {
         Game.Load();
         Game.Put(ExampleScene.platform.position + Vector3.up * 2.7f);
@@ -256,7 +256,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_WaterZoneSetsInWaterAndOffsetsTheModel()
+    public void WaterZoneSetsInWaterAndOffsetsTheModel()
     {
         Game.Load();
         Game.Put(new Vector3(-2, 0.7f, 6));
@@ -279,7 +279,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_AHitEnemyRaisesTheComboWhichLapses()
+    public void AHitEnemyRaisesTheComboWhichLapses()
     {
         Game.Load();
         Enemy enemy = Game.SpawnWave().First();
@@ -296,7 +296,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_CameraLooksZoomsResetsPullsInAndRestarts()
+    public void CameraLooksZoomsResetsPullsInAndRestarts()
     {
         Game.Load();
         Transform cam = ExampleScene.cameraTr;
@@ -336,7 +336,7 @@ public class JobTests
     static float HairHang() => ExampleScene.hairTip.position.y - P.transform.position.y;
 
     [Fact]
-    public void J16_AnimationParametersAndModelPose()
+    public void AnimationParametersAndModelPose()
     {
         Game.Load();
         Animator anim = ExampleScene.modelHolder.GetComponentInChildren<Animator>();
@@ -379,7 +379,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J17_AudioLoopsAndOneShotsFollowTheState()
+    public void AudioLoopsAndOneShotsFollowTheState()
     {
         Game.Load();
         AudioSource spin = Object.FindObjectsOfType<AudioSource>().First(a => a.name == "Spin Loop");
@@ -395,7 +395,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J18_EffectsFollowTheState()
+    public void EffectsFollowTheState()
     {
         Game.Load();
         Material dash = ExampleScene.materials.First(m => m.name == "dash blur");
@@ -416,7 +416,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J19_HairTrailsTheMotion()
+    public void HairTrailsTheMotion()
     {
         Game.Load();
         Game.Play("40");
@@ -430,7 +430,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J20_HealthBarCursorAndGrappleAim()
+    public void HealthBarCursorAndGrappleAim()
     {
         Game.Load();
         Assert.Equal(1f, ExampleScene.healthBar.fillAmount, 2);
@@ -447,7 +447,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J21_EnteringTheAreaSpawnsAWaveOnSpreadPointsAndEnemiesTurnOff()
+    public void EnteringTheAreaSpawnsAWaveOnSpreadPointsAndEnemiesTurnOff()
     {
         Game.Load();
         Assert.Empty(Game.Enemies);
@@ -468,7 +468,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J22_DiveEnemyRisesThenDivesAtThePlayer()
+    public void DiveEnemyRisesThenDivesAtThePlayer()
     {
         Game.Load();
         Enemy enemy = Game.SpawnWave().First();
@@ -486,7 +486,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J23_EnemiesBreakIntoPartsAfterHits()
+    public void EnemiesBreakIntoPartsAfterHits()
     {
         Game.Load();
         Enemy enemy = Game.SpawnWave().First();
@@ -507,7 +507,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J24_EnemyFeedbackParticlesAndSounds()
+    public void EnemyFeedbackParticlesAndSounds()
     {
         Game.Load();
         Game.Put(new Vector3(0, 0.7f, 16));
@@ -529,7 +529,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J25_TitanBodyHeldAboveTheGroundWhileFeetStep()
+    public void TitanBodyHeldAboveTheGroundWhileFeetStep()
     {
         Game.Load();
         Vector3 foot = ExampleScene.titanFoot.position;
@@ -543,7 +543,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J26_TorusSnapsOntoThePegAndResetsOnTheFloor()
+    public void TorusSnapsOntoThePegAndResetsOnTheFloor()
     {
         Game.Load();
         bool snapped = false;
@@ -563,7 +563,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J27_FlyerFollowsTheDeviceAndTheFollowerTrailsIt()
+    public void FlyerFollowsTheDeviceAndTheFollowerTrailsIt()
     {
         Game.Load();
         Vector3 flyer = ExampleScene.flyer.position, follower = ExampleScene.follower.position;
@@ -578,7 +578,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J28_LocksAreWrittenAndReadBack()
+    public void LocksAreWrittenAndReadBack()
     {
         Locks written = new Locks("Translation") { X = true, Z = true };
         written.Write();
@@ -588,7 +588,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J29_AmbientLoopStartsAtARandomOffset()
+    public void AmbientLoopStartsAtARandomOffset()
     {
         Game.Load();
         float first = ExampleScene.ambience.time;
